@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FlowVis.Math;
 using FlowVis.Streamlines;
 using Tao.OpenGl;
 

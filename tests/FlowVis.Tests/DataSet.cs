@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace FlowVis.Tests
+{
+    /// <summary>
+    /// Writes a data set in the .gri/.dat format: a Width x Height grid with x running fastest,
+    /// point (i, j) at (i * spacingX, j * spacingY), two extra channels.
+    /// </summary>
+    public static class DataSet
+    {
+        /// <summary>
+        /// Writes NAME.gri and NAME.dat into a new temporary folder and returns the path without
+        /// extension; values gives vx, vy, vz, channel 1 and channel 2 of point (i, j).
+        /// </summary>
+        public static string Write(int width, int height, float spacingX, float spacingY, Func<int, int, float[]> values)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "flowvis-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string name = Path.Combine(dir, "flow");
+            using (BinaryWriter gri = new BinaryWriter(File.Create(name + ".gri")))
+            using (BinaryWriter dat = new BinaryWriter(File.Create(name + ".dat")))
+            {
+                byte[] header = new byte[40];
+                Encoding.ASCII.GetBytes("flow " + width + " " + height + " 1 2 0 0.5").CopyTo(header, 0);
+                gri.Write(header);
+                for (int j = 0; j < height; j++)
+                {
+                    for (int i = 0; i < width; i++)
+                    {
+                        gri.Write(i * spacingX);
+                        gri.Write(j * spacingY);
+                        gri.Write(0.0f);
+                        foreach (float v in values(i, j))
+                        {
+                            dat.Write(v);
+                        }
+                    }
+                }
+            }
+            return name;
+        }
+    }
+}
