@@ -254,12 +254,12 @@ namespace FlowVis.Data
 
             if (m_xyFlipped == false)
             {
-                if (ids[0] % (Width - 1) == 0 && ids[0] != 0)
+                if (ids[0] % Width == Width - 1)
                 {
                     ids[1] = ids[0];
                     ids[3] = ids[2];
                 }
-                if (ids[0] > max - Height)
+                if (ids[0] > max - Width)
                 {
                     ids[2] = ids[0];
                     ids[3] = ids[1];

@@ -1218,7 +1218,7 @@ namespace FlowVis.Gui {
                 }
                 if (m_flowData.LoadFromFile(filename)) {
                     // Remove the directory from the filename
-                    pos = filename.LastIndexOf('\\');
+                    pos = filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                     if ((pos > 0)) {
                         filename = filename.Substring((pos + 1));
                     }

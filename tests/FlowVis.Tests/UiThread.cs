@@ -49,6 +49,7 @@ namespace FlowVis.Tests
                             s_mainForm.Show();
                         }
                         Application.DoEvents();
+                        Field<Tao.Platform.Windows.SimpleOpenGlControl>(s_mainForm, "openGLControl").MakeCurrent();
                         action(s_mainForm);
                     }
                     catch (Exception e)
@@ -57,7 +58,10 @@ namespace FlowVis.Tests
                     }
                     done.Set();
                 });
-                done.WaitOne();
+                if (!done.WaitOne(TimeSpan.FromMinutes(2)))
+                {
+                    throw new TimeoutException("The UI thread is stuck, e.g. in an unanswered dialog.");
+                }
             }
             if (error != null)
             {
@@ -66,7 +70,45 @@ namespace FlowVis.Tests
         }
 
         /// <summary>
-        /// A private field of the main window, such as a control or m_renderer.
+        /// Answers the next dialog that opens on the UI thread, once it shows; stopping the timer
+        /// returned gives up waiting.
+        /// </summary>
+        public static System.Windows.Forms.Timer WhenDialogOpens(FlowVis.Gui.MainForm main, Action<Form> answer)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog != main && dialog.Visible)
+                    {
+                        timer.Stop();
+                        answer(dialog);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
+        /// Reads back count floats of the texture tex bound to target, in format.
+        /// </summary>
+        public static float[] ReadTexture(int target, int tex, int format, int count)
+        {
+            float[] result = new float[count];
+            IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(count * 4);
+            Tao.OpenGl.Gl.glBindTexture(target, tex);
+            Tao.OpenGl.Gl.glGetTexImage(target, 0, format, Tao.OpenGl.Gl.GL_FLOAT, buffer);
+            System.Runtime.InteropServices.Marshal.Copy(buffer, result, 0, count);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
+            return result;
+        }
+
+        /// <summary>
+        /// A private field of the program's object, such as a control of the main window.
         /// </summary>
         public static T Field<T>(object form, string name)
         {
@@ -74,7 +116,7 @@ namespace FlowVis.Tests
         }
 
         /// <summary>
-        /// Calls a private method of the main window, such as an event handler.
+        /// Calls a private method of the program's object, such as an event handler.
         /// </summary>
         public static object Call(object form, string name, params object[] args)
         {
