@@ -223,18 +223,23 @@ namespace FlowVis.Tests
                 Renderer renderer = Field<Renderer>(form, "m_renderer");
                 renderer.ClearStreamlines();
                 renderer.AddStreamline(new Vector3f(0.5f, 0.5f, 0));
-                int points = Points(Assert.Single(Lines(form))).Count;
+                renderer.AddStreamline(new Vector3f(0.5f, 0.2f, 0));
+                // Each point gives two vertices; the second line's indices start after the first's.
+                int first = Points(Lines(form)[0]).Count;
+                int segments = Lines(form).Sum(l => Points(l).Count - 1);
                 int[] buffers = Field<int[]>(Field<VertexBufferObject>(renderer, "m_streamlinesVBO"), "m_bufferIds");
 
                 Field<RadioButton>(form, "rdTapering").Checked = true;
                 uint[] indices = ReadIndices(buffers[3]);
-                Assert.Equal(6 * (points - 1), indices.Length);
+                Assert.Equal(6 * segments, indices.Length);
                 Assert.Equal(new uint[] { 0, 1, 2, 2, 1, 3 }, indices.Take(6));
+                Assert.Equal(2 * first, (int)indices[6 * (first - 1)]);
 
                 Field<RadioButton>(form, "rdTexture").Checked = true;
                 indices = ReadIndices(buffers[3]);
-                Assert.Equal(2 * (points - 1), indices.Length);
+                Assert.Equal(2 * segments, indices.Length);
                 Assert.Equal(new uint[] { 0, 2, 2, 4 }, indices.Take(4));
+                Assert.Equal(2 * first, (int)indices[2 * (first - 1)]);
 
                 Field<Panel>(form, "pnlColor").BackColor = System.Drawing.Color.Red;
                 Field<NumericUpDown>(form, "numAlpha").Value = 0.5m;
