@@ -456,9 +456,10 @@ namespace FlowVis.Data
             {
                 // Starts from the first and last stored points, then widens using the four edge
                 // rows and columns. m_xyFlipped is recomputed only further down, so these lookups
-                // use its current value.
-                m_boundaryMin = GetPos(0);
-                m_boundaryMax = GetPos(m_dimension.X * m_dimension.Y - 1);
+                // use its current value. The bounds are copies, so widening them leaves the grid
+                // points as they are.
+                m_boundaryMin = GetPos(0) + new Vector3f();
+                m_boundaryMax = GetPos(m_dimension.X * m_dimension.Y - 1) + new Vector3f();
 
                 for (int x = 0; x < m_dimension.X; ++x)
                 {
@@ -589,10 +590,12 @@ namespace FlowVis.Data
                 Vector3f p2 = GetPos(c2);
                 Vector3f p3 = parent.GetBoundaryMax();
 
-                TreeNode child0 = new TreeNode(p1, p2, c1, c2);
+                // Each child holds its own index vectors, which the widening below changes in
+                // place.
+                TreeNode child0 = new TreeNode(p1, p2, new Vector2i(c1.X, c1.Y), new Vector2i(c2.X, c2.Y));
                 TreeNode child1 = new TreeNode(new Vector3f(p2.X, p1.Y, 0), new Vector3f(p3.X, p2.Y, 0), new Vector2i(c2.X, c1.Y), new Vector2i(c3.X, c2.Y));
                 TreeNode child2 = new TreeNode(new Vector3f(p1.X, p2.Y, 0), new Vector3f(p2.X, p3.Y, 0), new Vector2i(c1.X, c2.Y), new Vector2i(c2.X, c3.Y));
-                TreeNode child3 = new TreeNode(p2, p3, c2, c3);
+                TreeNode child3 = new TreeNode(p2, p3, new Vector2i(c2.X, c2.Y), new Vector2i(c3.X, c3.Y));
 
                 // On a curvilinear grid a row or column can cross p2. Each child's index range is
                 // therefore widened one step at a time, within the parent's range, until no

@@ -12,9 +12,10 @@ namespace FlowVis.Tests
     {
         /// <summary>
         /// Writes NAME.gri and NAME.dat into a new temporary folder and returns the path without
-        /// extension; values gives vx, vy, vz, channel 1 and channel 2 of point (i, j).
+        /// extension; values gives vx, vy, vz, channel 1 and channel 2 of point (i, j), and shiftX,
+        /// where given, moves point (i, j) along x to make the grid curvilinear.
         /// </summary>
-        public static string Write(int width, int height, float spacingX, float spacingY, Func<int, int, float[]> values)
+        public static string Write(int width, int height, float spacingX, float spacingY, Func<int, int, float[]> values, Func<int, int, float> shiftX = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), "flowvis-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -29,7 +30,7 @@ namespace FlowVis.Tests
                 {
                     for (int i = 0; i < width; i++)
                     {
-                        gri.Write(i * spacingX);
+                        gri.Write(i * spacingX + (shiftX == null ? 0 : shiftX(i, j)));
                         gri.Write(j * spacingY);
                         gri.Write(0.0f);
                         foreach (float v in values(i, j))

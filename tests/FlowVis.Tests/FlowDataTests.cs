@@ -93,7 +93,11 @@ namespace FlowVis.Tests
         [Fact]
         public void NearestPointThroughQuadtreeMatchesFullSearch()
         {
-            FlowGeometry geometry = Load(23, 17).Geometry;
+            // Rows shifted along x by up to 0.3 make the grid curvilinear.
+            FlowData data = new FlowData();
+            Assert.True(data.LoadFromFile(DataSet.Write(23, 17, 1.0f, 1.0f, (i, j) => new float[5], (i, j) => 0.3f * (float)System.Math.Sin(j * 0.5))));
+            FlowGeometry geometry = data.Geometry;
+            Assert.Equal(0.0f, geometry.GetPos(0).X);
             Random random = new Random(3);
             for (int n = 0; n < 500; n++)
             {
@@ -105,7 +109,7 @@ namespace FlowVis.Tests
                 }
                 Assert.Equal(best, position.Distance2(geometry.GetPos(geometry.GetNearestId(position))));
             }
-            Assert.Equal(-1, geometry.GetNearestId(new Vector3f(-0.1f, 3, 0)));
+            Assert.Equal(-1, geometry.GetNearestId(new Vector3f(-0.5f, 3, 0)));
         }
 
         [Fact]
