@@ -65,7 +65,14 @@ namespace FlowVis.Tests
         {
             UiThread.Run(shared =>
             {
-                using (MainForm form = new MainForm(new FlowVis.Data.FlowData()))
+                // The shader programs ship beside the program, so loading them reports no error.
+                System.IO.StringWriter console = new System.IO.StringWriter();
+                System.IO.TextWriter standard = Console.Out;
+                Console.SetOut(console);
+                MainForm started = new MainForm(new FlowVis.Data.FlowData());
+                Console.SetOut(standard);
+                Assert.Equal("", console.ToString());
+                using (MainForm form = started)
                 {
                     form.Show();
                     Assert.Equal("Flow Visualization", form.Text);
