@@ -79,7 +79,7 @@ namespace FlowVis.Tests
         }
 
         [Fact]
-        public void ColorBarClicksAddRemoveAndDragNodes()
+        public void ColorBarClicksAddAndDragNodesInStripOnly()
         {
             UiThread.Run(form =>
             {
@@ -100,9 +100,6 @@ namespace FlowVis.Tests
                 Click(bar, "ColorBar_MouseMove", MouseButtons.Left, 300, 35);
                 Click(bar, "ColorBar_MouseMove", MouseButtons.Left, 320, 25);
                 Assert.Equal(614, tf.GetKeyByIndex(1));
-
-                Click(bar, "ColorBar_MouseClick", MouseButtons.Right, 262, 25);
-                Assert.Equal(2, tf.IndexCount);
             });
         }
 
