@@ -210,17 +210,18 @@ namespace FlowVis.Data
                 return false;
             Vector3f p0 = GetPos(id);
             // Steps back one column, one row or both from the nearest point, so that ids[0] is the
-            // corner on the low X and low Y side of the position.
-            if (p0.X < position.X)
+            // corner on the low X and low Y side of the position. A position on the nearest
+            // point's own column or row keeps that point.
+            if (p0.X <= position.X)
             {
-                if (p0.Y < position.Y)
+                if (p0.Y <= position.Y)
                     ids[0] = id;
                 else
                     ids[0] = id - Width;
             }
             else
             {
-                if (p0.Y < position.Y)
+                if (p0.Y <= position.Y)
                     ids[0] = id - 1;
                 else
                     ids[0] = id - Width - 1;
@@ -718,15 +719,19 @@ namespace FlowVis.Data
                     }
                     while (changed4 == true || changed2 == true);
                 }
-                // Children are attached before recursion. Each child recurses until one of its
-                // index spans is at most m_quadTreePrecision.
+                // Children are attached before recursion. A child recurses only if one of its
+                // index spans is smaller than its parent's, so one widened back to its parent's
+                // whole range stays a leaf and the recursion ends. Splitting stops once one index
+                // span is at most m_quadTreePrecision.
                 parent.SetChildren(child0, child1, child2, child3);
 
                 //build recursively the child nodes
-                BuildQuadTree(child0);
-                BuildQuadTree(child1);
-                BuildQuadTree(child2);
-                BuildQuadTree(child3);
+                foreach (TreeNode child in new TreeNode[] { child0, child1, child2, child3 })
+                {
+                    Vector2i span = child.IndexMax - child.IndexMin;
+                    if (span.X < max.X || span.Y < max.Y)
+                        BuildQuadTree(child);
+                }
             }
         }
     }

@@ -12,10 +12,10 @@ namespace FlowVis.Tests
     {
         /// <summary>
         /// Writes NAME.gri and NAME.dat into a new temporary folder and returns the path without
-        /// extension; values gives vx, vy, vz, channel 1 and channel 2 of point (i, j), and shiftX,
-        /// where given, moves point (i, j) along x to make the grid curvilinear.
+        /// extension; values gives vx, vy, vz, channel 1 and channel 2 of point (i, j), and shiftX
+        /// and shiftY, where given, move point (i, j) along x and y to make the grid curvilinear.
         /// </summary>
-        public static string Write(int width, int height, float spacingX, float spacingY, Func<int, int, float[]> values, Func<int, int, float> shiftX = null)
+        public static string Write(int width, int height, float spacingX, float spacingY, Func<int, int, float[]> values, Func<int, int, float> shiftX = null, Func<int, int, float> shiftY = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), "flowvis-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -31,7 +31,7 @@ namespace FlowVis.Tests
                     for (int i = 0; i < width; i++)
                     {
                         gri.Write(i * spacingX + (shiftX == null ? 0 : shiftX(i, j)));
-                        gri.Write(j * spacingY);
+                        gri.Write(j * spacingY + (shiftY == null ? 0 : shiftY(i, j)));
                         gri.Write(0.0f);
                         foreach (float v in values(i, j))
                         {

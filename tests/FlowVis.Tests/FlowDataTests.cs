@@ -113,6 +113,31 @@ namespace FlowVis.Tests
         }
 
         [Fact]
+        public void EdgeRowsReadTheFieldAndGridCurvedOnBothAxesLoads()
+        {
+            // On the left column and the bottom row, the nearest point is the cell's low corner.
+            FlowChannel linear = Load(5, 4).GetChannel(3);
+            Assert.Equal(3 * 1.25f, linear.GetInterpolatedValue(new Vector3f(0, 1.25f, 0)), 4);
+            Assert.Equal(2 * 2.25f, linear.GetInterpolatedValue(new Vector3f(2.25f, 0, 0)), 4);
+
+            FlowData data = new FlowData();
+            Assert.True(data.LoadFromFile(DataSet.Write(64, 48, 4.0f / 63, 3.0f / 47, (i, j) => new float[5],
+                (i, j) => 0.2f * (float)System.Math.Sin(System.Math.PI * j / 47), (i, j) => 0.15f * (float)System.Math.Sin(System.Math.PI * i / 47))));
+            FlowGeometry geometry = data.Geometry;
+            Random random = new Random(5);
+            for (int n = 0; n < 50; n++)
+            {
+                Vector3f position = new Vector3f(0.2f + (float)random.NextDouble() * 3.8f, (float)random.NextDouble() * 3, 0);
+                float best = float.PositiveInfinity;
+                for (int id = 0; id < 64 * 48; id++)
+                {
+                    best = System.Math.Min(best, position.Distance2(geometry.GetPos(id)));
+                }
+                Assert.Equal(best, position.Distance2(geometry.GetPos(geometry.GetNearestId(position))));
+            }
+        }
+
+        [Fact]
         public void NeighbouredIdsGiveBilinearWeightsInEveryCell()
         {
             FlowGeometry geometry = Load(5, 4).Geometry;
