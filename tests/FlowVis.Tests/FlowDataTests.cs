@@ -22,6 +22,19 @@ namespace FlowVis.Tests
             return data;
         }
 
+        /// <summary>
+        /// The quadtree lookup finds a point as near to position as a search over every grid point.
+        /// </summary>
+        private static void AssertNearestMatchesFullSearch(FlowGeometry geometry, Vector3f position)
+        {
+            float best = float.PositiveInfinity;
+            for (int id = 0; id < geometry.Width * geometry.Height; id++)
+            {
+                best = System.Math.Min(best, position.Distance2(geometry.GetPos(id)));
+            }
+            Assert.Equal(best, position.Distance2(geometry.GetPos(geometry.GetNearestId(position))));
+        }
+
         [Fact]
         public void LoadFromFileReadsGridAndChannels()
         {
@@ -101,13 +114,7 @@ namespace FlowVis.Tests
             Random random = new Random(3);
             for (int n = 0; n < 500; n++)
             {
-                Vector3f position = new Vector3f((float)random.NextDouble() * 22, (float)random.NextDouble() * 16, 0);
-                float best = float.PositiveInfinity;
-                for (int id = 0; id < 23 * 17; id++)
-                {
-                    best = System.Math.Min(best, position.Distance2(geometry.GetPos(id)));
-                }
-                Assert.Equal(best, position.Distance2(geometry.GetPos(geometry.GetNearestId(position))));
+                AssertNearestMatchesFullSearch(geometry, new Vector3f((float)random.NextDouble() * 22, (float)random.NextDouble() * 16, 0));
             }
             Assert.Equal(-1, geometry.GetNearestId(new Vector3f(-0.5f, 3, 0)));
         }
@@ -127,13 +134,7 @@ namespace FlowVis.Tests
             Random random = new Random(5);
             for (int n = 0; n < 50; n++)
             {
-                Vector3f position = new Vector3f(0.2f + (float)random.NextDouble() * 3.8f, (float)random.NextDouble() * 3, 0);
-                float best = float.PositiveInfinity;
-                for (int id = 0; id < 64 * 48; id++)
-                {
-                    best = System.Math.Min(best, position.Distance2(geometry.GetPos(id)));
-                }
-                Assert.Equal(best, position.Distance2(geometry.GetPos(geometry.GetNearestId(position))));
+                AssertNearestMatchesFullSearch(geometry, new Vector3f(0.2f + (float)random.NextDouble() * 3.8f, (float)random.NextDouble() * 3, 0));
             }
         }
 
