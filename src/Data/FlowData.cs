@@ -67,7 +67,9 @@ namespace FlowVis.Data
             string filename_gri = filename + ".gri";
             if(!File.Exists(filename_gri))
             {
-                // Probably it is a binary file:
+                // Probably it is a binary file, whose name ends in six more characters (.xxxxx):
+                if (filename.Length < 6)
+                    return false;
                 filename_gri = filename.Substring(0, filename.Length - 6) + ".gri";
 
                 // Still no file?

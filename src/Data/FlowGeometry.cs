@@ -175,13 +175,13 @@ namespace FlowVis.Data
             Vector2i coordinates = new Vector2i();
             if (m_xyFlipped == true)
             {
-                coordinates.X = id % m_dimension.Y;
-                coordinates.Y = id / m_dimension.Y;
+                coordinates.Y = id % m_dimension.Y;
+                coordinates.X = id / m_dimension.Y;
             }
             else
             {
-                coordinates.Y = id % m_dimension.X;
-                coordinates.X = id / m_dimension.X;
+                coordinates.X = id % m_dimension.X;
+                coordinates.Y = id / m_dimension.X;
             }
             return coordinates;
         }

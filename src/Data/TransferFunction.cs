@@ -305,8 +305,7 @@ namespace FlowVis.Data
             int actualKey = GetKeyByCoord(oldPosition, range);
             if (actualKey != -1)
             {
-                // Unlike AddNodeByCoord, this does not check newKey. If another node already holds
-                // it, Add throws after the old key has been removed.
+                // As in MoveNodeByKeyToNewCoord, a taken target leaves the node where it is.
                 int newKey = actualKey + (int) System.Math.Round(translation * RESOLUTION);
                 if (newKey >= RESOLUTION)
                 {
@@ -316,10 +315,13 @@ namespace FlowVis.Data
                 {
                     newKey = 0;
                 }
-                Vector3f color = m_nodes[actualKey];
-                m_nodes.Remove(actualKey);
-                m_nodes.Add(newKey, color);
-                m_interpolatedDataUpdated = false;
+                if (!m_nodes.ContainsKey(newKey))
+                {
+                    Vector3f color = m_nodes[actualKey];
+                    m_nodes.Remove(actualKey);
+                    m_nodes.Add(newKey, color);
+                    m_interpolatedDataUpdated = false;
+                }
             }
         }
 

@@ -241,6 +241,8 @@ namespace FlowVis.Gui
             Font drawFont = new Font("Verdana", 10);
 
             g.DrawString(m_title, drawFont, brush, m_startPoint);
+            brush.Dispose();
+            drawFont.Dispose();
 
             System.Drawing.Drawing2D.ColorBlend cb = 
                 new System.Drawing.Drawing2D.ColorBlend(m_transferFunction.IndexCount);
@@ -272,7 +274,10 @@ namespace FlowVis.Gui
                 // node's x position. It is drawn at y 22, just below the 20-pixel bar.
                 Rectangle r = new Rectangle(guiPos - (m_nodeSize - 1) , 22, m_nodeSize * 2, m_nodeSize * 2);
                 
-                g.FillRectangle(new SolidBrush(tmpColor), r);
+                using (SolidBrush nodeBrush = new SolidBrush(tmpColor))
+                {
+                    g.FillRectangle(nodeBrush, r);
+                }
             }
 
             positions[0] = 0.0f;
@@ -323,6 +328,10 @@ namespace FlowVis.Gui
             if( disposing && (components != null) )
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                m_colorGradient.Dispose();
             }
             base.Dispose( disposing );
         }

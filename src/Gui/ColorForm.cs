@@ -52,9 +52,13 @@ namespace FlowVis.Gui
 
         public void DeleteAllTransferFunctions()
         {
+            foreach (ColorBar colorBar in m_colorBars)
+            {
+                colorBar.Dispose();
+            }
             m_colorBars.Clear();
-            // Removes every control on the form, not only the bars, and Controls.Clear does not
-            // dispose them. The next bar starts again at y = 10.
+            // Removes every control on the form, not only the bars; the bars were disposed above.
+            // The next bar starts again at y = 10.
             Controls.Clear();
         }
     }

@@ -1243,6 +1243,7 @@ namespace FlowVis.Gui {
                 m_renderer.UpdateResources();
                 updateLines();
             }
+            ofd.Dispose();
             this.Invalidate();
             this.Refresh();
         }

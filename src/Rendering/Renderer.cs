@@ -75,6 +75,7 @@ namespace FlowVis.Rendering
             m_backgroundFP.SetUniform1f("useTransfer", 1.0f);
 
             // arrow setup
+            m_activeArrowColor = -1;
             m_arrowFP = ShaderManager.GetInstance().LoadFromFile("fpArrows.cg", ShaderObject.ShaderType.FRAGMENT);
             m_arrowVP = ShaderManager.GetInstance().LoadFromFile("vpArrows.cg", ShaderObject.ShaderType.VERTEX);
             m_arrowVP.SetActiveStateMatrix("modelViewProj", ShaderObject.StateMatrix.MODELVIEW_PROJ);
@@ -151,7 +152,7 @@ namespace FlowVis.Rendering
         {
             // Streamlines are cleared because they were traced through the previous data.
             CreateBackgroundTextures();
-            m_streamlines.ClearStreamlines();
+            ClearStreamlines();
         }
 
         private void CreateBackgroundTextures()
@@ -219,11 +220,12 @@ namespace FlowVis.Rendering
         /// </summary>
         public void RenderBackground()
         {
-            // The background shader is bound only when the index is inside the array and a
+            // The background shader is bound only when the index is inside both arrays and a
             // transfer texture exists for it, which is a nonzero id.
             if ((m_backgroundTextures != null) && (m_activeBackground >= 0) && 
                 (m_activeBackground < m_backgroundTextures.Length) && 
-                (m_transferTextures != null) && (m_transferTextures[m_activeBackground] > 0))
+                (m_transferTextures != null) && (m_activeBackground < m_transferTextures.Length) &&
+                (m_transferTextures[m_activeBackground] > 0))
             {
                 // shader setup
                 ShaderManager shaderMgr = ShaderManager.GetInstance();
@@ -411,9 +413,10 @@ namespace FlowVis.Rendering
             // set shader parameters
             m_arrowVP.SetUniform1f("size", pointsize);
             m_arrowFP.SetUniformTexture("arrow", m_arrowTex);
-            if (m_activeArrowColor >= 0)
+            // Colour coding needs both texture arrays, and the index to lie within them.
+            if ((m_activeArrowColor >= 0) && (m_backgroundTextures != null) && (m_transferTextures != null) &&
+                (m_activeArrowColor < m_backgroundTextures.Length) && (m_activeArrowColor < m_transferTextures.Length))
             {
-                // This requires both texture arrays to exist and the index to lie within them.
                 m_arrowFP.SetUniformTexture("colorData", m_backgroundTextures[m_activeArrowColor]);
                 m_arrowFP.SetUniformTexture("transfer", m_transferTextures[m_activeArrowColor]);
                 m_arrowFP.SetUniform1f("colorCoding", 1.0f);

@@ -55,8 +55,8 @@ namespace FlowVis.Rendering
 
             // The larger of the norms of the channel maxima and minima is used as the scale.
             // Magnitudes above it give values over 1.
-            float maxNorm = new Vector3f(xChannel.Maximum, yChannel.Maximum, 0.0f).Norm();
-            float minNorm = new Vector3f(xChannel.Minimum, yChannel.Minimum, 0.0f).Norm();
+            float maxNorm = new Vector3f(xChannel.Maximum, yChannel.Maximum, zChannel.Maximum).Norm();
+            float minNorm = new Vector3f(xChannel.Minimum, yChannel.Minimum, zChannel.Minimum).Norm();
             if (minNorm > maxNorm) maxNorm = minNorm;
 
             // Initialize texture-data

@@ -158,8 +158,13 @@ namespace FlowVis.Streamlines
             // ends loops in closed orbits.
             for(int i = 0; i < 300 && !stop; ++i)
             {
+                Point last = point;
                 if (!m_rungeKutta) point = NextStep(point, reverse, false, out stop);
                 else point = NextStep(point, reverse, true, out stop);
+
+                // At zero velocity NextStep hands back the same point, which the line already holds.
+                if (point == last)
+                    return;
                
                 if(evenlySpaced)
                 {
@@ -547,11 +552,11 @@ namespace FlowVis.Streamlines
             newPositions[1] = p.Position - newDir;
             
             // Generate streamlines in both directions
+            Vector3f aspect_ratio = m_flowData.Geometry.AspectRatio;
             foreach (Vector3f v in newPositions)
             {
-                // This bound test is on the unit square, while positions are scaled by the aspect
-                // ratio. The full ranges match only when the aspect ratio is 1.
-                if (v.X >= 0.0f && v.Y >= 0.0f && v.X <= 1.0f && v.Y <= 1.0f && IsValidSeedPosition(v))
+                // Positions are scaled by the aspect ratio, so the field spans 0 to aspect_ratio.
+                if (v.X >= 0.0f && v.Y >= 0.0f && v.X <= aspect_ratio.X && v.Y <= aspect_ratio.Y && IsValidSeedPosition(v))
                 {
                     AddStreamline(v, true);                    
                 }

@@ -96,6 +96,8 @@ namespace FlowVis.Tests
             Assert.Equal(new[] { 4.0f, 2.0f }, new[] { geometry.BoundarySize.X, geometry.BoundarySize.Y });
             Assert.Equal(new[] { 1.0f, 0.5f }, new[] { geometry.AspectRatio.X, geometry.AspectRatio.Y });
             Assert.Equal(new[] { 0.0f, 0.25f }, new[] { geometry.Offsets.X, geometry.Offsets.Y });
+            // Id 13 is point (3, 2): 2 * 5 + 3.
+            Assert.Equal(new[] { 3, 2 }, new[] { geometry.GetCoordinates(13).X, geometry.GetCoordinates(13).Y });
             Vector3f normalized = geometry.NormalizeCoords(new Vector3f(1, 1.5f, 0));
             Assert.Equal(new[] { 0.25f, 0.75f }, new[] { normalized.X, normalized.Y });
             Assert.Equal(1.5f, geometry.DenormalizeCoords(normalized).Y);

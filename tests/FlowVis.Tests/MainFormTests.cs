@@ -96,6 +96,12 @@ namespace FlowVis.Tests
                 Assert.DoesNotContain(0, Field<int[]>(renderer, "m_transferTextures"));
                 Assert.NotEmpty(Lines(form));
 
+                // Reloaded with the streamlines hidden, the old lines leave the vertex buffer too.
+                Field<CheckBox>(form, "chkShowStreamlines").Checked = false;
+                Open(form, s_square);
+                Assert.Equal(0, Field<int>(Field<VertexBufferObject>(Field<Renderer>(form, "m_renderer"), "m_streamlinesVBO"), "m_indexCount"));
+                Field<CheckBox>(form, "chkShowStreamlines").Checked = true;
+
                 // A data file shorter than the grid needs.
                 string shortName = DataSet.Write(11, 11, 0.1f, 0.1f, (i, j) => new float[] { 1, 0, 0, i, -i });
                 System.IO.File.WriteAllBytes(shortName + ".dat", new byte[20]);
@@ -128,12 +134,14 @@ namespace FlowVis.Tests
         [Fact]
         public void ArrowPlotDrawsOneArrowPerSampleWithCodedLength()
         {
-            // 1 x 0.5 field: density 10 gives 11 x 6 arrows.
-            string name = DataSet.Write(11, 6, 0.1f, 0.1f, (i, j) => new float[] { 0, 3, 0, i, j });
+            // 1 x 0.5 field without extra channels: density 10 gives 11 x 6 arrows.
+            string name = DataSet.Write(11, 6, 0.1f, 0.1f, (i, j) => new float[] { 0, 3, 0 });
             UiThread.Run(form =>
             {
                 Open(form, name);
                 Renderer renderer = Field<Renderer>(form, "m_renderer");
+                // Colour by Channel 1, which this data set lacks: the arrows are drawn uncoloured.
+                Field<ListBox>(form, "lstArrowColor").SelectedIndex = 5;
                 Gl.glMatrixMode(Gl.GL_PROJECTION);
                 Gl.glLoadIdentity();
                 Gl.glOrtho(-1, 2, -1, 2, -1, 1);
@@ -162,6 +170,7 @@ namespace FlowVis.Tests
                 Gl.glDisable(Gl.GL_LIGHTING);
                 Assert.Equal(0.25f, feedback[4]);
                 Field<CheckBox>(form, "chkArrowSizeCoded").Checked = true;
+                Field<ListBox>(form, "lstArrowColor").SelectedIndex = 0;
                 UiThread.Call(form, "ResetView");
             });
         }

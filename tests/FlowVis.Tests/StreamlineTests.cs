@@ -60,6 +60,18 @@ namespace FlowVis.Tests
         }
 
         [Fact]
+        public void EvenlySpacedSeedsStayInsideFieldThatIsNotSquare()
+        {
+            // A 1 x 0.5 field with the flow along x: every line lies at the height of its seed.
+            FlowData data = new FlowData();
+            Assert.True(data.LoadFromFile(DataSet.Write(21, 11, 0.05f, 0.05f, (i, j) => new float[] { 1, 0, 0 })));
+            StreamlineManager manager = new StreamlineManager(data);
+            manager.SetStepsize(0.01f);
+            manager.GenerateEvenlySpacesStreamlines(0.125f, 0.5f);
+            Assert.All(manager.Cast<Streamline>(), l => Assert.InRange(l.GetFirstPoint().Position.Y, 0.0f, 0.5f));
+        }
+
+        [Fact]
         public void EvenlySpacedLinesKeepDtestApartAndTaper()
         {
             // The flow converges on y = 0.5 going right, so lines must stop where they close in.

@@ -56,6 +56,8 @@ namespace FlowVis.Tests
             Assert.True(tf.MoveNodeToNewCoord(0.26f, 0.02f, 0.75f));
             Assert.False(tf.MoveNodeToNewCoord(0.26f, 0.02f, 0.5f));
             Assert.Equal(768, tf.GetKeyByIndex(1));
+            tf.MoveNodeByCoord(0.76f, 0.02f, 0.25f);
+            Assert.Equal(768, tf.GetKeyByIndex(1));
 
             tf.ChangeNodeColorByCoord(0.74f, 0.02f, new Vector3f(0, 0, 1));
             Assert.Equal(1.0f, tf.GetColorByCoord(0.75f).Z);
