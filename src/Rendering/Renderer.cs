@@ -160,8 +160,10 @@ namespace FlowVis.Rendering
             if (m_backgroundTextures != null)
             {
                 // Old texture names are freed before the array is replaced, so repeated updates do
-                // not leak GPU textures.
+                // not leak GPU textures. Without channels no new array follows, and the freed
+                // names, which OpenGL may hand out again, must not be deleted a second time.
                 Tao.OpenGl.Gl.glDeleteTextures(m_backgroundTextures.Length, m_backgroundTextures);
+                m_backgroundTextures = null;
             }
       
             if (m_flowData.ChannelCount > 0)
