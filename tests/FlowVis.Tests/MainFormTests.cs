@@ -99,7 +99,7 @@ namespace FlowVis.Tests
                 // Reloaded with the streamlines hidden, the old lines leave the vertex buffer too.
                 Field<CheckBox>(form, "chkShowStreamlines").Checked = false;
                 Open(form, s_square);
-                Assert.Equal(0, Field<int>(Field<VertexBufferObject>(Field<Renderer>(form, "m_renderer"), "m_streamlinesVBO"), "m_indexCount"));
+                Assert.Equal(0, Field<int>(Field<VertexBufferObject>(renderer, "m_streamlinesVBO"), "m_indexCount"));
                 Field<CheckBox>(form, "chkShowStreamlines").Checked = true;
 
                 // A data file shorter than the grid needs.
