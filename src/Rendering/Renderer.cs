@@ -684,7 +684,7 @@ namespace FlowVis.Rendering
             // current lines.
             if (m_flowData.ChannelCount > 0)
             {
-                m_streamlines.GenerateEvenlySpacesStreamlines(dSep, dTest);
+                m_streamlines.GenerateEvenlySpacedStreamlines(dSep, dTest);
             }
             m_streamlinesVBO.Update(m_streamlines);
         }

@@ -27,7 +27,7 @@ namespace FlowVis.Streamlines
         private float m_dt;
         /// <summary>
         /// Separation distance used as grid cell size and as minimum seed distance. Only set by
-        /// GenerateEvenlySpacesStreamlines.
+        /// GenerateEvenlySpacedStreamlines.
         /// </summary>
         private float m_dsep;
         /// <summary>
@@ -109,7 +109,7 @@ namespace FlowVis.Streamlines
 
         /// <summary>
         /// With evenlySpaced the grid, queue and m_dsep must already be set up by
-        /// GenerateEvenlySpacesStreamlines; otherwise they are null or zero.
+        /// GenerateEvenlySpacedStreamlines; otherwise they are null or zero.
         /// </summary>
         private void AddStreamline(Vector3f seedpoint, bool evenlySpaced)
         {
@@ -480,7 +480,7 @@ namespace FlowVis.Streamlines
         /// <summary>
         /// Evenly-spaced streamlines
         /// </summary>
-        public void GenerateEvenlySpacesStreamlines(float dSep, float dTest)
+        public void GenerateEvenlySpacedStreamlines(float dSep, float dTest)
         {   
             // Initialize variables
             m_lines.Clear();

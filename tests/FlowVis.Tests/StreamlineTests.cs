@@ -67,7 +67,7 @@ namespace FlowVis.Tests
             Assert.True(data.LoadFromFile(DataSet.Write(21, 11, 0.05f, 0.05f, (i, j) => new float[] { 1, 0, 0 })));
             StreamlineManager manager = new StreamlineManager(data);
             manager.SetStepsize(0.01f);
-            manager.GenerateEvenlySpacesStreamlines(0.125f, 0.5f);
+            manager.GenerateEvenlySpacedStreamlines(0.125f, 0.5f);
             Assert.All(manager.Cast<Streamline>(), l => Assert.InRange(l.GetFirstPoint().Position.Y, 0.0f, 0.5f));
         }
 
@@ -77,7 +77,7 @@ namespace FlowVis.Tests
             // The flow converges on y = 0.5 going right, so lines must stop where they close in.
             StreamlineManager manager = Manager((x, y) => new float[] { 1, -3 * (y - 0.5f), 0, 0, 0 });
             manager.SetStepsize(0.01f);
-            manager.GenerateEvenlySpacesStreamlines(0.1f, 0.5f);
+            manager.GenerateEvenlySpacedStreamlines(0.1f, 0.5f);
             List<Streamline> lines = manager.Cast<Streamline>().ToList();
             Assert.True(lines.Count > 3);
 
