@@ -8,7 +8,7 @@ using Xunit;
 namespace FlowVis.Tests
 {
     /// <summary>
-    /// Loading a data set (job 2) and the geometry and channel rules it rests on.
+    /// Loading a data set, and the geometry and channel rules it rests on.
     /// </summary>
     public class FlowDataTests
     {

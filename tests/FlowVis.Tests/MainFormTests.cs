@@ -12,7 +12,7 @@ using Xunit;
 namespace FlowVis.Tests
 {
     /// <summary>
-    /// The jobs as the main window runs them.
+    /// What the program does, run through the main window.
     /// </summary>
     public class MainFormTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace FlowVis.Tests
 {
     /// <summary>
-    /// The transfer function rules and the colour bar that edits them (job 8).
+    /// The transfer function rules and the colour bar that edits them.
     /// </summary>
     public class TransferFunctionTests
     {
