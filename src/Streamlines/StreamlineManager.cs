@@ -117,10 +117,10 @@ namespace FlowVis.Streamlines
             Point start = new Point();
             
             start.Position = new Vector3f(seedpoint.X, seedpoint.Y, 0.0f);
-            bool falseVar;
+            bool seedOutside;
             // The seed's bounds flag is ignored. An out-of-range seed gets a zero direction and
             // the forward pass stops at once.
-            start.Direction = GetDirForPos(start.Position, out falseVar);
+            start.Direction = GetDirForPos(start.Position, out seedOutside);
             line.AddPoint(start, false);            
 
             Vector2i gridpos = new Vector2i();
@@ -140,7 +140,7 @@ namespace FlowVis.Streamlines
             }
 
             // Forward first, then backward; both start from the same seed, and AddPoint with
-            // reverse presumably prepends, so the point order runs from the backward end to the
+            // reverse prepends, so the point order runs from the backward end to the
             // forward end.
             AddStreamlineDirection(line, start, false, evenlySpaced);
             AddStreamlineDirection(line, start, true, evenlySpaced);
