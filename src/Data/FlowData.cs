@@ -95,9 +95,9 @@ namespace FlowVis.Data
                     // Stream erstellen
                     FileStream stream = File.OpenRead(filename_dat);
                     BinaryReader reader = new BinaryReader(stream);
-                    // Four bytes per float. A longer file is accepted and the extra bytes are
-                    // ignored; a shorter one fails.
-                    int fileSize = channelCount * vertexCount * 4;
+                    // A longer file is accepted and the extra bytes are ignored; a shorter one
+                    // fails.
+                    int fileSize = channelCount * vertexCount * sizeof(float);
 
                     if (fileSize <= stream.Length)
                     {

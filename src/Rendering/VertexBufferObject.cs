@@ -81,8 +81,7 @@ namespace FlowVis.Rendering
             m_indexCount = indices.Count;
             
             Gl.glBindBuffer(Gl.GL_ELEMENT_ARRAY_BUFFER, m_bufferIds[3]);
-            // Each uint index takes 4 bytes.
-            Gl.glBufferData(Gl.GL_ELEMENT_ARRAY_BUFFER, new IntPtr(m_indexCount * 4), indices.ToArray(), Gl.GL_STATIC_DRAW);
+            Gl.glBufferData(Gl.GL_ELEMENT_ARRAY_BUFFER, new IntPtr(m_indexCount * sizeof(uint)), indices.ToArray(), Gl.GL_STATIC_DRAW);
             Gl.glBindBuffer(Gl.GL_ELEMENT_ARRAY_BUFFER, 0);
         }
 
@@ -115,14 +114,14 @@ namespace FlowVis.Rendering
                 Point last = line.GetFirstPoint();
 
                 float accdist = 0;
-                int cc = 0;
+                int pointIndex = 0;
                 foreach(Point p in line)
                 {
                     if(!p.Direction.IsNormalized())
                         p.Direction.Normalize();
 
                     // Sum of the previous and current directions rotated by 90 degrees. It is not
-                    // normalized; the shader presumably handles length.
+                    // normalized; the vertex programs normalize it.
                     Vector3f n = new Vector3f(-(last.Direction.Y + p.Direction.Y), last.Direction.X + p.Direction.X, 0);
 
                     accdist += last.Position.Distance(p.Position);
@@ -135,7 +134,7 @@ namespace FlowVis.Rendering
                     textures.Add(accdist);
                     // Texture Y holds the point index along the line; X holds the arc length from
                     // the first point.
-                    textures.Add((float)cc);
+                    textures.Add(pointIndex);
                     vertices.Add(p.Position.X);
                     vertices.Add(p.Position.Y);
 
@@ -143,7 +142,7 @@ namespace FlowVis.Rendering
                     normals.Add(n.Y);
                     normals.Add(p.Thickness);
                     textures.Add(accdist);
-                    textures.Add((float)cc);
+                    textures.Add(pointIndex);
                     vertices.Add(p.Position.X);
                     vertices.Add(p.Position.Y);
                     
@@ -153,7 +152,7 @@ namespace FlowVis.Rendering
 
                     m_vertexCount += 2;
 
-                    ++cc;
+                    ++pointIndex;
                 }
 
                 m_vertexCounts.Add(vertexCount);
@@ -161,15 +160,15 @@ namespace FlowVis.Rendering
             
             // Copy the buffers into GPU memory
             Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, m_bufferIds[0]);
-            IntPtr size = new IntPtr(vertices.Count * 4);
+            IntPtr size = new IntPtr(vertices.Count * sizeof(float));
             Gl.glBufferData(Gl.GL_ARRAY_BUFFER, size, vertices.ToArray(), Gl.GL_STATIC_DRAW);
 
             Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, m_bufferIds[1]);
-            size = new IntPtr(normals.Count * 4);
+            size = new IntPtr(normals.Count * sizeof(float));
             Gl.glBufferData(Gl.GL_ARRAY_BUFFER, size, normals.ToArray(), Gl.GL_STATIC_DRAW);
 
             Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, m_bufferIds[2]);
-            size = new IntPtr(textures.Count * 4);
+            size = new IntPtr(textures.Count * sizeof(float));
             Gl.glBufferData(Gl.GL_ARRAY_BUFFER, size, textures.ToArray(), Gl.GL_STATIC_DRAW);
 
             Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, 0);
