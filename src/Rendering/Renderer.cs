@@ -392,7 +392,7 @@ namespace FlowVis.Rendering
             Vector3f currPos;
             float minMagnitude;
             float maxMagnitude;
-            float maxMaxMagnitude;
+            float midMagnitude;
 
             // ensure there is field data to plot
             if ((m_flowData == null) || (m_flowData.ChannelCount == 0))
@@ -460,7 +460,7 @@ namespace FlowVis.Rendering
             maxMagnitude = new Vector3f(m_flowData.GetChannel(0).Maximum,
                                         m_flowData.GetChannel(1).Maximum, 0.0f).Norm();
             // This is the midpoint of the two bounds. For example, min 1 and max 3 give 2.
-            maxMaxMagnitude = minMagnitude + (maxMagnitude - minMagnitude) * 0.5f;
+            midMagnitude = minMagnitude + (maxMagnitude - minMagnitude) * 0.5f;
 
             for (int x = 0; x < numSamples.X; x++)
             {
@@ -494,7 +494,7 @@ namespace FlowVis.Rendering
 
                         if (!m_normalizedArrowValues)
                         {
-                            vel *= maxMaxMagnitude;
+                            vel *= midMagnitude;
                         }
                     }
 
