@@ -63,12 +63,12 @@ namespace FlowVis.Rendering
             float[] textureData = new float[textureDimension.X * textureDimension.Y * channelsPerPixel];
             
             // Sample the flow data
-            for (int count = 0; count < textureDimension.Y; count++)
+            for (int row = 0; row < textureDimension.Y; row++)
             {
-                for (int count2 = 0; count2 < textureDimension.X; count2++)
+                for (int column = 0; column < textureDimension.X; column++)
                 {
                     // Determine index   
-                    int index = (count * textureDimension.X + count2) * channelsPerPixel;
+                    int index = (row * textureDimension.X + column) * channelsPerPixel;
 
                     // Get the raw values of the channels and their normalized value
                     float x = xChannel.GetValueAtNormalizedPosition(curr_pos);
@@ -134,24 +134,24 @@ namespace FlowVis.Rendering
 
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, texID[0]);
                                    
-            Vector3f aspectRatio = geometry.AspectRatio * (float)res;
+            Vector3f aspectRatio = geometry.AspectRatio * res;
             Vector2i textureDimension = new Vector2i((int)System.Math.Round(aspectRatio.X), (int)System.Math.Round(aspectRatio.Y));
 
             byte[] textureData = new byte[textureDimension.X * textureDimension.Y];
 
             // Sample the flow data
-            for (int count = 0; count < textureDimension.Y; count++)
+            for (int row = 0; row < textureDimension.Y; row++)
             {
-                for (int count2 = 0; count2 < textureDimension.X; count2++)
+                for (int column = 0; column < textureDimension.X; column++)
                 {
-                    Vector3f test_pos = new Vector3f(count2 / aspectRatio.X, count / aspectRatio.Y, 0.0f);                    
-                    float value = channel.GetValueAtNormalizedPosition(test_pos);
+                    Vector3f sample_pos = new Vector3f(column / aspectRatio.X, row / aspectRatio.Y, 0.0f);                    
+                    float value = channel.GetValueAtNormalizedPosition(sample_pos);
                     
                     // Normalize and create a byte 
                     float norm_value = channel.NormalizeValue(value) * 255;                    
                     // A normalized value above 1 or below 0 falls outside the byte range when
                     // cast.
-                    textureData[count * textureDimension.X + count2] = (byte)norm_value;
+                    textureData[row * textureDimension.X + column] = (byte)norm_value;
                 }
             }
 
