@@ -117,7 +117,7 @@ namespace FlowVis.Data
         /// </summary>
         public float GetCoordByIndex(int index)
         {
-            return (float)m_nodes.Keys[index] / (float)RESOLUTION;
+            return (float)m_nodes.Keys[index] / RESOLUTION;
         }
 
         public int GetKeyByIndex(int index)
@@ -139,29 +139,28 @@ namespace FlowVis.Data
                 Vector3f lastNode = m_nodes.Values[0];
                 int lastIndex = 0;
 
-                IEnumerator<KeyValuePair<int, Vector3f>> enumer = m_nodes.GetEnumerator();
-                enumer.Reset();
+                IEnumerator<KeyValuePair<int, Vector3f>> nodes = m_nodes.GetEnumerator();
 
-                Vector3f tmp;
-                int tmpKey;
+                Vector3f nodeColor;
+                int nodeKey;
 
-                while (enumer.MoveNext())
+                while (nodes.MoveNext())
                 {
-                    tmpKey = enumer.Current.Key;
-                    tmp = enumer.Current.Value;
+                    nodeKey = nodes.Current.Key;
+                    nodeColor = nodes.Current.Value;
                     // Example: nodes at 0 and 100 fill entries 0 to 100 with factor stepping by
                     // 0.01. The shared endpoint gets the exact node color.
-                    int numVals = tmpKey - lastIndex;
+                    int numVals = nodeKey - lastIndex;
                     float factor = 0.0f;
                     float interval = 1.0f / numVals;
-                    for (int i = lastIndex; i <= tmpKey; i++)
+                    for (int i = lastIndex; i <= nodeKey; i++)
                     {
-                        m_interpolatedData[i] = tmp * factor + lastNode * (1 - factor);
+                        m_interpolatedData[i] = nodeColor * factor + lastNode * (1 - factor);
                         factor += interval;
                     }
 
-                    lastIndex = tmpKey;
-                    lastNode = tmp;
+                    lastIndex = nodeKey;
+                    lastNode = nodeColor;
                 }
 
                 // Keys after the last node repeat its color.
