@@ -130,8 +130,7 @@ namespace FlowVis.Data
             //Interpolate the value
             for (int i = 0; i < 4; i++)
             {
-                float weighted = m_values[ids[i]] * weights[i];
-                value += weighted;
+                value += m_values[ids[i]] * weights[i];
             }
 
             return value;
