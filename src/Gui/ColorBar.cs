@@ -45,22 +45,22 @@ namespace FlowVis.Gui
 
             m_nodeSize = 4;
             m_isDragging = false;
-            int max = 300;
+            int barWidth = 300;
             m_startPoint = new Point(0, 0);
             m_transferFunction = tf;
             m_title = name;
             Point start = new Point(80, 0);
 
             // This overrides the size set in InitializeComponent, because it runs afterwards.
-            Size = new Size(max + 100, 40);
+            Size = new Size(barWidth + 100, 40);
             SetStyle(ControlStyles.UserPaint, true);
             
-            m_colorBar = new Rectangle(start, new Size(max, 20));
+            m_colorBar = new Rectangle(start, new Size(barWidth, 20));
             // The brush spans the bar's own x range, 80 to 380, so gradient position 0 lands on
             // the bar's left edge. Only its interpolation colors change later.
             m_colorGradient = new System.Drawing.Drawing2D.LinearGradientBrush(
                 start,
-                new Point(max + 80, 0),
+                new Point(start.X + barWidth, 0),
                 Color.Black,
                 Color.White);
 
@@ -103,7 +103,7 @@ namespace FlowVis.Gui
                 // Worked example: e.X = 230 gives (230 - 80) / 300 = 0.5. The hit tolerance is 4 /
                 // 300, about 0.0133, or roughly 13 keys at resolution 1024.
                 float guiPos = Gui2Percent(e.X - m_colorBar.Location.X);
-                float range = (float) m_nodeSize / (float) m_colorBar.Width;
+                float range = (float)m_nodeSize / m_colorBar.Width;
                 // A return of -1 means no node was near the press point, so no drag starts.
                 m_draggedNodeKey = m_transferFunction.GetKeyByCoord(guiPos, range);
                 if (m_draggedNodeKey != -1)
@@ -136,7 +136,7 @@ namespace FlowVis.Gui
             {
                 Point actualPos = new Point(e.X, e.Y);
                 float oldPos = Gui2Percent(m_lastMousePos.X - m_colorBar.Location.X);
-                float range = (float)m_nodeSize / (float)m_colorBar.Width;
+                float range = (float)m_nodeSize / m_colorBar.Width;
                 float newPos = Gui2Percent(actualPos.X - m_colorBar.Location.X);
 
                 if (m_draggedNodeKey != -1)
@@ -164,7 +164,7 @@ namespace FlowVis.Gui
             if (IsInClickArea(e.X, e.Y) && e.Button == MouseButtons.Left)
             {
                 float guiPos = Gui2Percent(e.X - m_colorBar.Location.X);
-                float range = (float) m_nodeSize / (float) m_colorBar.Width;
+                float range = (float)m_nodeSize / m_colorBar.Width;
 
                 if (m_transferFunction.ContainsNodeByCoord(guiPos, range))
                 {
@@ -190,15 +190,13 @@ namespace FlowVis.Gui
             if (IsInClickArea(e.X, e.Y))
             {
                 float guiPos = Gui2Percent(e.X - m_colorBar.Location.X);
-                float range = (float) m_nodeSize / (float) m_colorBar.Width;
+                float range = (float)m_nodeSize / m_colorBar.Width;
 
                 if (e.Button == MouseButtons.Left)
                 {
                     if (!m_transferFunction.ContainsNodeByCoord(guiPos, range))
                     {
-                        Vector3 vTest = m_transferFunction.GetColorByCoord(guiPos);
-                        // New nodes always start black. The interpolated color read just above is
-                        // not used.
+                        // New nodes always start black.
                         m_transferFunction.AddNodeByCoord(guiPos, new Vector3());
                         HasChanged();
                     }
@@ -254,19 +252,19 @@ namespace FlowVis.Gui
 
             for (int i = 0; i < m_transferFunction.IndexCount; i++)
             {
-                Vector3 tmpVector = m_transferFunction.GetColorByIndex(i);
+                Vector3 nodeColor = m_transferFunction.GetColorByIndex(i);
                 // Node channels are in 0 to 1. Scaling by 255 and truncating gives byte values, so
                 // 1.0 becomes 255.
-                Color tmpColor = Color.FromArgb(
-                        (int)(tmpVector.X * 255),
-                        (int)(tmpVector.Y * 255),
-                        (int)(tmpVector.Z * 255)
+                Color color = Color.FromArgb(
+                        (int)(nodeColor.X * 255),
+                        (int)(nodeColor.Y * 255),
+                        (int)(nodeColor.Z * 255)
                     );
 
                 float pos = m_transferFunction.GetCoordByIndex(i);
 
                 positions[i + 1] = pos;
-                colors[i + 1] = tmpColor;
+                colors[i + 1] = color;
 
                 int guiPos = Percent2Gui(pos) + m_colorBar.Location.X;
 
@@ -274,7 +272,7 @@ namespace FlowVis.Gui
                 // node's x position. It is drawn at y 22, just below the 20-pixel bar.
                 Rectangle r = new Rectangle(guiPos - (m_nodeSize - 1) , 22, m_nodeSize * 2, m_nodeSize * 2);
                 
-                using (SolidBrush nodeBrush = new SolidBrush(tmpColor))
+                using (SolidBrush nodeBrush = new SolidBrush(color))
                 {
                     g.FillRectangle(nodeBrush, r);
                 }
@@ -294,18 +292,18 @@ namespace FlowVis.Gui
             {
                 positions[m_transferFunction.IndexCount + 1] = 1.0f;
 
-                Vector3 tmpVector = m_transferFunction.GetColorByIndex(0);
+                Vector3 nodeColor = m_transferFunction.GetColorByIndex(0);
                 colors[0] = Color.FromArgb(
-                            (int)(tmpVector.X * 255),
-                            (int)(tmpVector.Y * 255),
-                            (int)(tmpVector.Z * 255)
+                            (int)(nodeColor.X * 255),
+                            (int)(nodeColor.Y * 255),
+                            (int)(nodeColor.Z * 255)
                         );
 
-                tmpVector = m_transferFunction.GetColorByIndex(m_transferFunction.IndexCount - 1);
+                nodeColor = m_transferFunction.GetColorByIndex(m_transferFunction.IndexCount - 1);
                 colors[m_transferFunction.IndexCount + 1] = Color.FromArgb(
-                            (int)(tmpVector.X * 255),
-                            (int)(tmpVector.Y * 255),
-                            (int)(tmpVector.Z * 255)
+                            (int)(nodeColor.X * 255),
+                            (int)(nodeColor.Y * 255),
+                            (int)(nodeColor.Z * 255)
                         );
             }
 
