@@ -73,13 +73,13 @@ namespace FlowVis.Gui {
         
         private System.Windows.Forms.Label lblPeriod;
         
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblDsep;
         
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label lblDtest;
         
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label lblGlyphSize;
         
-        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.Label lblArrowAlpha;
         
         private System.Windows.Forms.ListBox lstArrowColor;
         
@@ -101,7 +101,7 @@ namespace FlowVis.Gui {
         
         private System.Windows.Forms.Panel panel;
         
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel pnlTextureFunction;
         
         private System.Windows.Forms.Panel pnlColor;
         
@@ -193,12 +193,12 @@ namespace FlowVis.Gui {
             this.lblAlpha = new System.Windows.Forms.Label();
             this.lblColor = new System.Windows.Forms.Label();
             this.pnlColor = new System.Windows.Forms.Panel();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.pnlTextureFunction = new System.Windows.Forms.Panel();
             this.rdTextureF2 = new System.Windows.Forms.RadioButton();
             this.rdTextureF1 = new System.Windows.Forms.RadioButton();
             this.lblPeriod = new System.Windows.Forms.Label();
             this.scrlPeriod = new System.Windows.Forms.HScrollBar();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lblGlyphSize = new System.Windows.Forms.Label();
             this.scrlGlyphSize = new System.Windows.Forms.HScrollBar();
             this.rdTexture = new System.Windows.Forms.RadioButton();
             this.rdGlyph = new System.Windows.Forms.RadioButton();
@@ -209,8 +209,8 @@ namespace FlowVis.Gui {
             this.numDsep = new System.Windows.Forms.NumericUpDown();
             this.btnUpdate = new System.Windows.Forms.Button();
             this.numDt = new System.Windows.Forms.NumericUpDown();
-            this.label2 = new System.Windows.Forms.Label();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblDtest = new System.Windows.Forms.Label();
+            this.lblDsep = new System.Windows.Forms.Label();
             this.lblDt = new System.Windows.Forms.Label();
             this.btnClearStreamlines = new System.Windows.Forms.Button();
             this.grpIntegration = new System.Windows.Forms.GroupBox();
@@ -222,7 +222,7 @@ namespace FlowVis.Gui {
             this.btnReset = new System.Windows.Forms.Button();
             this.btnOpen = new System.Windows.Forms.Button();
             this.colorDialog = new System.Windows.Forms.ColorDialog();
-            this.label4 = new System.Windows.Forms.Label();
+            this.lblArrowAlpha = new System.Windows.Forms.Label();
             this.numArrowAlpha = new System.Windows.Forms.NumericUpDown();
             this.menu.SuspendLayout();
             this.tabControl.SuspendLayout();
@@ -233,7 +233,7 @@ namespace FlowVis.Gui {
             this.tabStreamlines.SuspendLayout();
             this.grpStyle.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numAlpha)).BeginInit();
-            this.panel1.SuspendLayout();
+            this.pnlTextureFunction.SuspendLayout();
             this.grpParameters.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numDtest)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numDsep)).BeginInit();
@@ -427,7 +427,7 @@ namespace FlowVis.Gui {
             // tabArrows
             // 
             this.tabArrows.Controls.Add(this.numArrowAlpha);
-            this.tabArrows.Controls.Add(this.label4);
+            this.tabArrows.Controls.Add(this.lblArrowAlpha);
             this.tabArrows.Controls.Add(this.chkArrowSizeCoded);
             this.tabArrows.Controls.Add(this.lstArrowColor);
             this.tabArrows.Controls.Add(this.lblArrowColor);
@@ -582,10 +582,10 @@ namespace FlowVis.Gui {
             this.grpStyle.Controls.Add(this.lblAlpha);
             this.grpStyle.Controls.Add(this.lblColor);
             this.grpStyle.Controls.Add(this.pnlColor);
-            this.grpStyle.Controls.Add(this.panel1);
+            this.grpStyle.Controls.Add(this.pnlTextureFunction);
             this.grpStyle.Controls.Add(this.lblPeriod);
             this.grpStyle.Controls.Add(this.scrlPeriod);
-            this.grpStyle.Controls.Add(this.label3);
+            this.grpStyle.Controls.Add(this.lblGlyphSize);
             this.grpStyle.Controls.Add(this.scrlGlyphSize);
             this.grpStyle.Controls.Add(this.rdTexture);
             this.grpStyle.Controls.Add(this.rdGlyph);
@@ -650,14 +650,14 @@ namespace FlowVis.Gui {
             this.pnlColor.TabIndex = 9;
             this.pnlColor.DoubleClick += new System.EventHandler(this.pnlColor_DoubleClick);
             // 
-            // panel1
+            // pnlTextureFunction
             // 
-            this.panel1.Controls.Add(this.rdTextureF2);
-            this.panel1.Controls.Add(this.rdTextureF1);
-            this.panel1.Location = new System.Drawing.Point(25, 158);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(133, 19);
-            this.panel1.TabIndex = 8;
+            this.pnlTextureFunction.Controls.Add(this.rdTextureF2);
+            this.pnlTextureFunction.Controls.Add(this.rdTextureF1);
+            this.pnlTextureFunction.Location = new System.Drawing.Point(25, 158);
+            this.pnlTextureFunction.Name = "pnlTextureFunction";
+            this.pnlTextureFunction.Size = new System.Drawing.Size(133, 19);
+            this.pnlTextureFunction.TabIndex = 8;
             // 
             // rdTextureF2
             // 
@@ -701,14 +701,14 @@ namespace FlowVis.Gui {
             this.scrlPeriod.Value = 50;
             this.scrlPeriod.Scroll += new System.Windows.Forms.ScrollEventHandler(this.scrlPeriod_Scroll);
             // 
-            // label3
+            // lblGlyphSize
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(22, 90);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(27, 13);
-            this.label3.TabIndex = 5;
-            this.label3.Text = "Size";
+            this.lblGlyphSize.AutoSize = true;
+            this.lblGlyphSize.Location = new System.Drawing.Point(22, 90);
+            this.lblGlyphSize.Name = "lblGlyphSize";
+            this.lblGlyphSize.Size = new System.Drawing.Size(27, 13);
+            this.lblGlyphSize.TabIndex = 5;
+            this.lblGlyphSize.Text = "Size";
             // 
             // scrlGlyphSize
             // 
@@ -773,8 +773,8 @@ namespace FlowVis.Gui {
             this.grpParameters.Controls.Add(this.numDsep);
             this.grpParameters.Controls.Add(this.btnUpdate);
             this.grpParameters.Controls.Add(this.numDt);
-            this.grpParameters.Controls.Add(this.label2);
-            this.grpParameters.Controls.Add(this.label1);
+            this.grpParameters.Controls.Add(this.lblDtest);
+            this.grpParameters.Controls.Add(this.lblDsep);
             this.grpParameters.Controls.Add(this.lblDt);
             this.grpParameters.Location = new System.Drawing.Point(15, 75);
             this.grpParameters.Name = "grpParameters";
@@ -865,23 +865,23 @@ namespace FlowVis.Gui {
                         0});
             this.numDt.ValueChanged += new System.EventHandler(this.numDt_ValueChanged);
             // 
-            // label2
+            // lblDtest
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(6, 73);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(47, 13);
-            this.label2.TabIndex = 4;
-            this.label2.Text = "dtest (%)";
+            this.lblDtest.AutoSize = true;
+            this.lblDtest.Location = new System.Drawing.Point(6, 73);
+            this.lblDtest.Name = "lblDtest";
+            this.lblDtest.Size = new System.Drawing.Size(47, 13);
+            this.lblDtest.TabIndex = 4;
+            this.lblDtest.Text = "dtest (%)";
             // 
-            // label1
+            // lblDsep
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(6, 48);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(55, 13);
-            this.label1.TabIndex = 2;
-            this.label1.Text = "dsep (1/x)";
+            this.lblDsep.AutoSize = true;
+            this.lblDsep.Location = new System.Drawing.Point(6, 48);
+            this.lblDsep.Name = "lblDsep";
+            this.lblDsep.Size = new System.Drawing.Size(55, 13);
+            this.lblDsep.TabIndex = 2;
+            this.lblDsep.Text = "dsep (1/x)";
             // 
             // lblDt
             // 
@@ -992,14 +992,14 @@ namespace FlowVis.Gui {
             this.btnOpen.UseVisualStyleBackColor = true;
             this.btnOpen.Click += new System.EventHandler(this.btnOpen_Click);
             // 
-            // label4
+            // lblArrowAlpha
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(13, 156);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(34, 13);
-            this.label4.TabIndex = 9;
-            this.label4.Text = "Alpha";
+            this.lblArrowAlpha.AutoSize = true;
+            this.lblArrowAlpha.Location = new System.Drawing.Point(13, 156);
+            this.lblArrowAlpha.Name = "lblArrowAlpha";
+            this.lblArrowAlpha.Size = new System.Drawing.Size(34, 13);
+            this.lblArrowAlpha.TabIndex = 9;
+            this.lblArrowAlpha.Text = "Alpha";
             // 
             // numArrowAlpha
             // 
@@ -1048,8 +1048,8 @@ namespace FlowVis.Gui {
             this.grpStyle.ResumeLayout(false);
             this.grpStyle.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numAlpha)).EndInit();
-            this.panel1.ResumeLayout(false);
-            this.panel1.PerformLayout();
+            this.pnlTextureFunction.ResumeLayout(false);
+            this.pnlTextureFunction.PerformLayout();
             this.grpParameters.ResumeLayout(false);
             this.grpParameters.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numDtest)).EndInit();
