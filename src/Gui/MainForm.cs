@@ -1103,11 +1103,10 @@ namespace FlowVis.Gui {
                     h = 1;
                 }
                 float ratio = w / ((float)(h));
-                float yfactor = 1.0f;
-                float y = ((float)(e.Y)) / ((float)(h));
+                float y = (float)e.Y / h;
                 float x = (e.X - ((w - h) * 0.5f)) / h;
                 x += m_translation.X * ratio;
-                y -= m_translation.Y * yfactor;
+                y -= m_translation.Y;
                 float offset = ((((float)(m_zoom)) - 1f) * 0.5f);
                 y = ((y * ((float)(this.m_zoom))) - offset);
                 x = ((x * ((float)(this.m_zoom))) - offset);
@@ -1127,8 +1126,8 @@ namespace FlowVis.Gui {
                 int deltaX = -(e.X - m_lastMousePos.X);
                 int deltaY = (e.Y - m_lastMousePos.Y);
                 if ((e.Button == System.Windows.Forms.MouseButtons.Middle)) {
-                    m_translation.X += (((float)(deltaX)) / ((float)(this.openGLControl.Width)));
-                    m_translation.Y += (((float)(deltaY)) / ((float)(this.openGLControl.Height)));
+                    m_translation.X += (float)deltaX / this.openGLControl.Width;
+                    m_translation.Y += (float)deltaY / this.openGLControl.Height;
                 }
                 m_lastMousePos.X = e.X;
                 m_lastMousePos.Y = e.Y;
@@ -1174,8 +1173,8 @@ namespace FlowVis.Gui {
             if (h == 0) {
                 h = 1;
             }
-            double aspectRatio = ((double)(w) / ((double)(h)) * m_zoom);
-            double yzoom = 1.0 * this.m_zoom;
+            double aspectRatio = (double)w / h * m_zoom;
+            double yzoom = this.m_zoom;
             Tao.OpenGl.Gl.glOrtho(
                         (-aspectRatio * 0.5), 
                         (aspectRatio * 0.5), 
@@ -1228,8 +1227,7 @@ namespace FlowVis.Gui {
                     m_flowData.GetChannel(0).Transfer = m_colorForm.CreateTransferFunction("X flow");
                     m_flowData.GetChannel(1).Transfer = m_colorForm.CreateTransferFunction("Y flow");
                     m_flowData.GetChannel(2).Transfer = m_colorForm.CreateTransferFunction("Z flow");
-                    int i = 1;
-                    for (; (i <= (m_flowData.ChannelCount - 3)); i = (i + 1)) {
+                    for (int i = 1; i <= m_flowData.ChannelCount - 3; i++) {
                         m_flowData.GetChannel((i + 2)).Transfer = m_colorForm.CreateTransferFunction(("Channel " + i));
                     }
                     m_renderer.UpdateTransfers();
@@ -1445,9 +1443,8 @@ namespace FlowVis.Gui {
         }
         
         private void setStreamlineStyle() {
-            Vector3f texColor;
             Color c = pnlColor.BackColor;
-            texColor = new Vector3f(((float)(c.R)) / 255f, ((float)(pnlColor.BackColor.G)) / 255f, ((float)(pnlColor.BackColor.B)) / 255f);
+            Vector3f texColor = new Vector3f(c.R / 255f, c.G / 255f, c.B / 255f);
             m_renderer.SetStreamlineStyleParameters((scrlGlyphSize.Value * 0.1f), scrlPeriod.Value, rdTextureF2.Checked, texColor, ((float)(numAlpha.Value)));
             RefreshWindow();
         }
