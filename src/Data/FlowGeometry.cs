@@ -574,11 +574,11 @@ namespace FlowVis.Data
         /// <param name="parent"></param>
         private void BuildQuadTree(TreeNode parent)
         {
-            //maximum indices
-            Vector2i max = parent.IndexMax - parent.IndexMin;
+            //index spans
+            Vector2i parentSpan = parent.IndexMax - parent.IndexMin;
 
-            //if the maximum indices are bigger than the threshold
-            if ((max.X > m_quadTreePrecision) && (max.Y > m_quadTreePrecision))
+            //if both index spans are bigger than the threshold
+            if ((parentSpan.X > m_quadTreePrecision) && (parentSpan.Y > m_quadTreePrecision))
             {
                 //the four coordinates by indices for the children nodes
                 Vector2i c1 = parent.IndexMin;
@@ -604,120 +604,120 @@ namespace FlowVis.Data
                 // range.
                 if (m_rectilinear == false)
                 {
-                    bool changed = false;
-                    bool changed2 = false;
+                    bool child1Moved = false;
+                    bool child0Moved = false;
                     do
                     {
-                        changed = false;
-                        changed2 = false;
+                        child1Moved = false;
+                        child0Moved = false;
                         // Widens along X for the first half of the rows. Each pass moves each
                         // border at most once, and the loop repeats until neither border moves.
                         for (int j = c1.Y; j < c2.Y; ++j)
                         {
-                            if (child1.IndexMin.X > parent.IndexMin.X && changed == false)
+                            if (child1.IndexMin.X > parent.IndexMin.X && child1Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(child1.IndexMin.X, j))).X > p2.X)
                                 {
                                     child1.IndexMin.X -= 1;
-                                    changed = true;
+                                    child1Moved = true;
                                 }
                             }
-                            if (child0.IndexMax.X < parent.IndexMax.X && changed2 == false)
+                            if (child0.IndexMax.X < parent.IndexMax.X && child0Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(child0.IndexMax.X, j))).X < p2.X)
                                 {
-                                    changed2 = true;
+                                    child0Moved = true;
                                     child0.IndexMax.X += 1;
                                 }
                             }
                         }
                     }
-                    while (changed == true || changed2 == true);
-                    bool changed3 = false;
-                    bool changed4 = false;
+                    while (child1Moved == true || child0Moved == true);
+                    bool child3Moved = false;
+                    bool child2Moved = false;
                     do
                     {
-                        changed3 = false;
-                        changed4 = false;
+                        child3Moved = false;
+                        child2Moved = false;
                         // Same widening along X for the second half of the rows.
                         for (int j = c2.Y; j < c3.Y; ++j)
                         {
-                            if (child3.IndexMin.X > parent.IndexMin.X && changed3 == false)
+                            if (child3.IndexMin.X > parent.IndexMin.X && child3Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(child3.IndexMin.X, j))).X > p2.X)
                                 {
                                     child3.IndexMin.X -= 1;
-                                    changed3 = true;
+                                    child3Moved = true;
                                 }
                             }
-                            if (child2.IndexMax.X < parent.IndexMax.X && changed4 == false)
+                            if (child2.IndexMax.X < parent.IndexMax.X && child2Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(child2.IndexMax.X, j))).X < p2.X)
                                 {
-                                    changed4 = true;
+                                    child2Moved = true;
                                     child2.IndexMax.X += 1;
                                 }
                             }
                         }
                     }
-                    while (changed3 == true || changed4 == true);
+                    while (child3Moved == true || child2Moved == true);
 
-                    changed3 = false;
-                    changed = false;
+                    child3Moved = false;
+                    child1Moved = false;
                     do
                     {
-                        changed3 = false;
-                        changed = false;
+                        child3Moved = false;
+                        child1Moved = false;
                         // Widens along Y for the second half of the columns, and the next loop
                         // does the first half.
                         for (int i = c2.X; i < c3.X; ++i)
                         {
-                            if (child1.IndexMax.Y < parent.IndexMax.Y && changed == false)
+                            if (child1.IndexMax.Y < parent.IndexMax.Y && child1Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(i, child1.IndexMax.Y))).Y < p2.Y)
                                 {
                                     child1.IndexMax.Y += 1;
-                                    changed = true;
+                                    child1Moved = true;
                                 }
                             }
-                            if (child3.IndexMin.Y > parent.IndexMin.Y && changed3 == false)
+                            if (child3.IndexMin.Y > parent.IndexMin.Y && child3Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(i, child3.IndexMin.Y))).Y > p2.Y)
                                 {
-                                    changed3 = true;
+                                    child3Moved = true;
                                     child3.IndexMin.Y -= 1;
                                 }
                             }
                         }
                     }
-                    while (changed3 == true || changed == true);
-                    changed4 = false;
-                    changed2 = false;
+                    while (child3Moved == true || child1Moved == true);
+                    child2Moved = false;
+                    child0Moved = false;
                     do
                     {
-                        changed4 = false;
-                        changed2 = false;
+                        child2Moved = false;
+                        child0Moved = false;
                         for (int i = c1.X; i < c2.X; ++i)
                         {
-                            if (child0.IndexMax.Y < parent.IndexMax.Y && changed2 == false)
+                            if (child0.IndexMax.Y < parent.IndexMax.Y && child0Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(i, child0.IndexMax.Y))).Y < p2.Y)
                                 {
                                     child0.IndexMax.Y += 1;
-                                    changed2 = true;
+                                    child0Moved = true;
                                 }
                             }
-                            if (child2.IndexMin.Y > parent.IndexMin.Y && changed4 == false)
+                            if (child2.IndexMin.Y > parent.IndexMin.Y && child2Moved == false)
                             {
                                 if (GetPos(GetId(new Vector2i(i, child2.IndexMin.Y))).Y > p2.Y)
                                 {
-                                    changed4 = true;
+                                    child2Moved = true;
                                     child2.IndexMin.Y -= 1;
                                 }
                             }
                         }
                     }
-                    while (changed4 == true || changed2 == true);
+                    while (child2Moved == true || child0Moved == true);
                 }
                 // Children are attached before recursion. A child recurses only if one of its
                 // index spans is smaller than its parent's, so one widened back to its parent's
@@ -729,7 +729,7 @@ namespace FlowVis.Data
                 foreach (TreeNode child in new TreeNode[] { child0, child1, child2, child3 })
                 {
                     Vector2i span = child.IndexMax - child.IndexMin;
-                    if (span.X < max.X || span.Y < max.Y)
+                    if (span.X < parentSpan.X || span.Y < parentSpan.Y)
                         BuildQuadTree(child);
                 }
             }
