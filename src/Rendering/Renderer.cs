@@ -218,16 +218,22 @@ namespace FlowVis.Rendering
         }
 
         /// <summary>
+        /// Whether both texture arrays exist and hold a slot with this index.
+        /// </summary>
+        private bool HasTextures(int index)
+        {
+            return (index >= 0) && (m_backgroundTextures != null) && (index < m_backgroundTextures.Length) &&
+                   (m_transferTextures != null) && (index < m_transferTextures.Length);
+        }
+
+        /// <summary>
         /// Draws the colored background of the vector field.
         /// </summary>
         public void RenderBackground()
         {
             // The background shader is bound only when the index is inside both arrays and a
             // transfer texture exists for it, which is a nonzero id.
-            if ((m_backgroundTextures != null) && (m_activeBackground >= 0) && 
-                (m_activeBackground < m_backgroundTextures.Length) && 
-                (m_transferTextures != null) && (m_activeBackground < m_transferTextures.Length) &&
-                (m_transferTextures[m_activeBackground] > 0))
+            if (HasTextures(m_activeBackground) && (m_transferTextures[m_activeBackground] > 0))
             {
                 // shader setup
                 ShaderManager shaderMgr = ShaderManager.GetInstance();
@@ -415,9 +421,7 @@ namespace FlowVis.Rendering
             // set shader parameters
             m_arrowVP.SetUniform1f("size", pointsize);
             m_arrowFP.SetUniformTexture("arrow", m_arrowTex);
-            // Colour coding needs both texture arrays, and the index to lie within them.
-            if ((m_activeArrowColor >= 0) && (m_backgroundTextures != null) && (m_transferTextures != null) &&
-                (m_activeArrowColor < m_backgroundTextures.Length) && (m_activeArrowColor < m_transferTextures.Length))
+            if (HasTextures(m_activeArrowColor))
             {
                 m_arrowFP.SetUniformTexture("colorData", m_backgroundTextures[m_activeArrowColor]);
                 m_arrowFP.SetUniformTexture("transfer", m_transferTextures[m_activeArrowColor]);
